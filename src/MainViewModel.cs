@@ -13,7 +13,6 @@ using System.Windows;
 using System.Windows.Input;
 using TalraTec.Helpers;
 using TalraTec.Models;
-using TalraTec.Provider;
 using TalraTec.Services;
 using TalraTec.ViewModels;
 using TalraTec.Views;

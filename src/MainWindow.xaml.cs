@@ -9,7 +9,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using TalraTec.Helpers;
-using TalraTec.Provider;
 using TalraTec.Services;
 using TalraTec.Views;
 using TalraTecApi;
@@ -44,6 +43,8 @@ namespace TalraTec
         public MainWindow()
         {
             InitializeComponent();
+            // Hooked only now: a login cancelled inside InitializeComponent closes the window for good.
+            Closing += MainWin_Closing;
           
             // Maps the registry-style version number to a marketing year shown in the About popup,
             // e.g. "16.0" becomes "2016".

@@ -149,6 +149,7 @@ namespace TalraTec.ViewModels
                     if (bool.Parse(userInfo.Result))
                     {
                         SettingsManager.UserId = userInfo.UserDetail.Uid;
+                        SettingsManager.AppType = "solo";
                         // Setting DialogResult closes the login dialog with success.
                         win.DialogResult = true;
                     }

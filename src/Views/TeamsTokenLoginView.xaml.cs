@@ -71,6 +71,18 @@ namespace TalraTec.Views
         }
 
         /// <summary>
+        /// The e-mail login shares this window's view model; its success ends this window too.
+        /// </summary>
+        private void EMailLogin_Button_Click(object sender, RoutedEventArgs e)
+        {
+            var loginView = new LoginView() { DataContext = DataContext, Owner = this };
+            if (loginView.ShowDialog() == true)
+            {
+                DialogResult = true;
+            }
+        }
+
+        /// <summary>
         /// Return starts the code login, while Escape and losing focus both close the popup bound
         /// to PopUp.IsPopupOpen.
         /// </summary>

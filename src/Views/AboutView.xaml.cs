@@ -1,0 +1,10 @@
+namespace TalraTec.Views
+{
+    public partial class AboutView
+    {
+        public AboutView()
+        {
+            InitializeComponent();
+        }
+    }
+}

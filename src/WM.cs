@@ -1,0 +1,9 @@
+namespace TalraTec
+{
+    /// <summary>
+    /// Window message identifiers passed to NativeMethods.MessageHandler.
+    /// </summary>
+    internal enum WM
+    {
+    }
+}
