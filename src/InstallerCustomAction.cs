@@ -176,6 +176,15 @@ namespace TalraTec
         {
             try
             {
+                // Removes the start-at-login entry that Install wrote.
+                Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run", true).DeleteValue("TalraTec", false);
+            }
+            catch (Exception e)
+            {
+            }
+
+            try
+            {
                 if (File.Exists(SettingsFilePath))
                 {
                     UserInfo userInfo = new UserInfo();

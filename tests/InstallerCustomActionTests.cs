@@ -126,6 +126,10 @@ namespace TalraTec.Tests
 
             Assert.False(File.Exists(_signatureFolder + @"\Teams_Signature.htm"));
             Assert.False(File.Exists(SettingsManager.SettingsFilePath));
+            using (RegistryKey run = Registry.CurrentUser.OpenSubKey(TestRegistry.RunKey))
+            {
+                Assert.Null(run.GetValue("TalraTec"));
+            }
         }
     }
 }
