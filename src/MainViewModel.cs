@@ -408,6 +408,8 @@ namespace TalraTec
                 }
             }
             SelectedEMailIndex = 1;
+            // Not awaited; fills the account choice once at start.
+            InitUsers();
 
             OfficeVersionVisibility = true;
             FAQHyperlink = "https://help.signatures.example/knowledge-base/office-store-version";
