@@ -104,11 +104,15 @@ namespace TalraTec
 
 
                 // A uid on the command line wins and replaces the team settings written just
-                // above. Otherwise settings migrate from the current file, then the legacy file,
-                // then fall back to defaults.
+                // above. Otherwise, with no token either, settings migrate from the current file,
+                // then the legacy file, then fall back to defaults.
                 if (!string.IsNullOrEmpty(parameters.Uid))
                 {
                     SettingsManager.InitSettingsFile(parameters.Uid, "", "", "", "true", "Teams Signature");
+                }
+                else if (!string.IsNullOrEmpty(parameters.Token))
+                {
+                    // The team settings written above stay as they are.
                 }
                 else if (File.Exists(SettingsFilePath))
                 {
@@ -166,6 +170,7 @@ namespace TalraTec
                 Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run", true);
                 // Registers start at login with "-m", the same entry SetSturtupValue manages.
                 rk.SetValue("TalraTec", Context.Parameters["assemblypath"].ToString() + " -m");
+                rk.Close();
             }
             catch (Exception e)
             {

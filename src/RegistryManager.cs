@@ -150,7 +150,7 @@ namespace TalraTec
                             // In 14.0 and 15.0 Account Name is stored as bytes with zero padding.
                             // Dropping every zero byte turns, for example, "a\0b\0" into "ab"
                             // before ASCII decoding.
-                            byte[] rawValues = (byte[])Registry.CurrentUser.OpenSubKey(userProfileKey + "\\" + userKey, true).GetValue(AccountNameKey);
+                            byte[] rawValues = (byte[])Registry.CurrentUser.OpenSubKey(userProfileKey + "\\" + userKey, true).GetValue(AccountNameKey, new byte[0]);
                             List<byte> rawvalues = new List<byte>();
                             for (int j = 0; j < rawValues.Length; j++)
                             {
@@ -175,7 +175,7 @@ namespace TalraTec
                         for (int i = 0; i < userKeys.Length; i++)
                         {
                             string userKey = userKeys[i];
-                            byte[] rawValues = (byte[])Registry.CurrentUser.OpenSubKey(userProfileKey + "\\" + userKey, true).GetValue(AccountNameKey);
+                            byte[] rawValues = (byte[])Registry.CurrentUser.OpenSubKey(userProfileKey + "\\" + userKey, true).GetValue(AccountNameKey, new byte[0]);
                             List<byte> rawvalues = new List<byte>();
                             for (int j = 0; j < rawValues.Length; j++)
                             {
@@ -198,8 +198,9 @@ namespace TalraTec
                         for (int i = 0; i < userKeys.Length; i++)
                         {
                             string userKey = userKeys[i];
-                            // In 16.0 the value is read as a plain string.
-                            string email = Registry.CurrentUser.OpenSubKey(userProfileKey + "\\" + userKey, true).GetValue(AccountNameKey).ToString();
+                            // In 16.0 the value is read as a plain string; a subkey without one reads as
+                            // empty and is skipped.
+                            string email = Registry.CurrentUser.OpenSubKey(userProfileKey + "\\" + userKey, true).GetValue(AccountNameKey, string.Empty).ToString();
 
                             if (IsEMail(email))
                             {
@@ -234,7 +235,7 @@ namespace TalraTec
                 string[] usersAccountKeys = currentUsers.GetSubKeyNames();
                 foreach (string userKey in usersAccountKeys)
                 {
-                    string email = Registry.CurrentUser.OpenSubKey(currentKey + "\\" + userKey, true).GetValue(AccountNameKey).ToString();
+                    string email = Registry.CurrentUser.OpenSubKey(currentKey + "\\" + userKey, true).GetValue(AccountNameKey, string.Empty).ToString();
                     if (IsEMail(email))
                     {
                         userList.Add(email);
@@ -255,8 +256,9 @@ namespace TalraTec
         public static async Task<string[]> GetUserEmails()
         {
             string userPropertiesKey = UserPropertiesKey;
-            // Subkey names under UserExtendedProperties are returned as the addresses.
-            return Registry.CurrentUser.OpenSubKey(userPropertiesKey).GetSubKeyNames();
+            // Subkey names under UserExtendedProperties are returned as the addresses; without the
+            // key there are none.
+            return Registry.CurrentUser.OpenSubKey(userPropertiesKey)?.GetSubKeyNames() ?? new string[0];
         }
 
         /// <summary>
@@ -280,6 +282,7 @@ namespace TalraTec
             // New mail and reply/forward both get the same signature name.
             user.SetValue(NewSignatureKey, signatureName);
             user.SetValue(ReplyForwardSignatureKey, signatureName);
+            user.Close();
         }
 
         public static void SetSturtupValue(bool isWinSturtup)
@@ -296,17 +299,19 @@ namespace TalraTec
                 // Passing false means a missing entry is not an error.
                 rk.DeleteValue(AppName, false);
             }
+            rk.Close();
         }
 
         public static bool IsStartup()
         {
-            RegistryKey rk = Registry.CurrentUser.OpenSubKey(WindpwsSturtupKey, true);
-            return rk.GetValueNames().Contains(AppName);
+            using (RegistryKey rk = Registry.CurrentUser.OpenSubKey(WindpwsSturtupKey, true))
+            {
+                return rk.GetValueNames().Contains(AppName);
+            }
         }
 
         /// <summary>
-        /// An address counts as valid when MailAddress accepts it. Only FormatException means
-        /// invalid; null or empty input raises other exceptions that propagate.
+        /// An address counts as valid when MailAddress accepts it; empty input is invalid too.
         /// </summary>
         private static bool IsEMail(string email)
         {
@@ -316,6 +321,10 @@ namespace TalraTec
                 return true;
             }
             catch (FormatException)
+            {
+                return false;
+            }
+            catch (ArgumentException)
             {
                 return false;
             }

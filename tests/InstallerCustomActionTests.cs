@@ -67,6 +67,7 @@ namespace TalraTec.Tests
             Assert.Equal("teams", SettingsManager.AppType);
             Assert.Equal("tom.reed@teams.example.com", SettingsManager.UserEmail);
             Assert.Equal("tok-tom-7f3a", SettingsManager.SignatureToken);
+            Assert.True(SettingsManager.IsFirtstRun());
         }
 
         [Fact]

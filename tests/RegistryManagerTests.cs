@@ -11,6 +11,8 @@ namespace TalraTec.Tests
         {
             var users = await RegistryManager.GetOfficeUsers();
             Assert.Equal(new[] { "anna.berg@example.com", "ben.hart@example.com" }, users.Values.OrderBy(v => v));
+            Assert.Equal(users.Values.OrderBy(v => v), (await RegistryManager.GetOfficeUsersFromServer()).OrderBy(v => v));
+            Assert.Empty(await RegistryManager.GetUserEmails());
 
             await RegistryManager.SetDefaultSignatures(users.Keys.ToList(), "Anna Work");
 

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Http;
 using System.Threading.Tasks;
 using TalraTec.Helpers;
 using TalraTec.Services;
@@ -48,6 +50,21 @@ namespace TalraTec.Tests
 
             Assert.False(File.Exists(_signatureFolder + @"\Teams_Signature.htm"));
             Assert.Equal("Sales Team", SettingsManager.SettingsParameters[SettingsManager.Attributes.SignatureName]);
+        }
+
+        [Fact]
+        public async Task UpdateListenerAnswersAndAServiceWithoutItStops()
+        {
+            new SignaturesUpdateService();
+            using (var client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) })
+            {
+                Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("http://localhost:37821/")).StatusCode);
+            }
+
+            // The port is taken by the first service, so this one has no listener thread.
+            var second = new SignaturesUpdateService();
+            second.RunService();
+            second.StopService();
         }
     }
 }

@@ -6,7 +6,8 @@ namespace TalraTec.Tests
 {
     /// <summary>
     /// What Windows and the mail client leave in the registry: the Run key, the mail client
-    /// stand-in under App Paths, and three accounts of its 16.0 profile, one of them no address.
+    /// stand-in under App Paths, and three accounts of its 16.0 profile, one of them no address,
+    /// beside a subkey with no Account Name.
     /// Set up before RegistryManager is first touched, and removed after.
     /// </summary>
     public class TestRegistry : IDisposable
@@ -30,6 +31,7 @@ namespace TalraTec.Tests
             SetAccount("00000002", "anna.berg@example.com");
             SetAccount("00000003", "Outlook Data File");
             SetAccount("00000004", "ben.hart@example.com");
+            Registry.CurrentUser.CreateSubKey(ProfileKey + @"\00000005").Close();
         }
 
         private static void SetAccount(string key, string accountName)

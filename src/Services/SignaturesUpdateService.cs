@@ -88,13 +88,23 @@ namespace TalraTec.Services
             bool isAlive = true;
             while (isAlive)
             {
-                HttpListenerContext context = _httpListener.GetContext();
+                HttpListenerContext context;
+                try
+                {
+                    context = _httpListener.GetContext();
+                }
+                catch (Exception)
+                {
+                    // StopService stopped the listener: the loop ends, on whichever thread it runs.
+                    break;
+                }
                 GetParams(context.Request.Url.Query);
                 if (context.Request.Url.AbsolutePath.Equals("/update"))
                 {
                     await UpdateSignaturesAsync();
                     Updateed?.Invoke();
                 }
+                context.Response.Close();
                 Thread.Sleep(5000);
             }
         }
@@ -143,7 +153,8 @@ namespace TalraTec.Services
         public void StopService()
         {
             _updateCancellationToken.Cancel();
-            _responseThread.Abort();
+            // Null when the listener could not be started.
+            _responseThread?.Abort();
             _httpListener.Stop();
         }
 
@@ -152,7 +163,7 @@ namespace TalraTec.Services
             while (_IsActive)
             {
                 await UpdateSignaturesAsync();
-                Thread.Sleep(UPDATE_PERIOD);
+                await Task.Delay(UPDATE_PERIOD, _updateCancellationToken.Token);
             }
         }
 
