@@ -462,9 +462,9 @@ namespace TalraTec
 
             if (loginView.ShowDialog() == true)
             {
-                // Only "teams" refreshes the user detail here; the preview is then rebuilt through
-                // UpdateTeamsSignature.
-                if (SettingsManager.AppType.Equals("teams"))
+                // "teams" and "one" refresh the user detail here; the preview is then rebuilt
+                // through UpdateTeamsSignature.
+                if (SettingsManager.AppType.Equals("teams") || SettingsManager.AppType.Equals("one"))
                 {
                     User.UserDetail = new UserDetail() { Email = SettingsManager.UserEmail, Signature_Token = SettingsManager.SignatureToken };
                 }
@@ -614,9 +614,16 @@ namespace TalraTec
 
         private async Task SetForSelectedUser()
         {
-            // Index 1 by default, meaning the second account; with fewer accounts ElementAt
-            // throws.
-            await RegistryManager.SetSignatureForUser(Users.ElementAt(SelectedEMailIndex).Key, SelectedSignature.Title);
+            try
+            {
+                // Index 1 by default, meaning the second account; with fewer accounts, or none
+                // loaded yet, nothing is set.
+                await RegistryManager.SetSignatureForUser(Users.ElementAt(SelectedEMailIndex).Key, SelectedSignature.Title);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(e.Message);
+            }
         }
 
         private async Task ClearOldSignatures()
@@ -663,7 +670,7 @@ namespace TalraTec
         {
             try
             {
-
+                Signatures.Clear();
                 foreach (var signature in User.Signatures.Values)
                 {
                     // One server call per signature, in order; if one fails, the items added so
@@ -678,6 +685,7 @@ namespace TalraTec
             {
                 Console.WriteLine(e.Message);
                 ErrorMessage = "Problem with server connection!";
+                IsErrorIsVisible = true;
             }
         }
         #endregion
@@ -693,6 +701,7 @@ namespace TalraTec
                 return;
             }
             _aboutView = new AboutView();
+            _aboutView.Closed += (sender, e) => _aboutView = null;
             _aboutView.DataContext = OfficeVersion;
             Point point = GetMousePosition();
             _aboutView.Top = point.Y + 19;

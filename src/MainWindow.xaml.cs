@@ -156,7 +156,8 @@ namespace TalraTec
             SettingsManager.AppType = "";
             Process.Start(System.Windows.Forms.Application.ExecutablePath);
             // A new instance is started first and then the current process is killed, so closing
-            // logic and the close guard are skipped.
+            // logic and the close guard are skipped; the tray icon is hidden first.
+            ni.Visible = false;
             Process.GetCurrentProcess().Kill();
 
         }
@@ -180,8 +181,8 @@ namespace TalraTec
             // UI thread.
             this.Dispatcher.Invoke(() => ((MainViewModel)this.DataContext).IsPreloaderVisible = false);
             // Loaded browsers are kept here and disposed the next time the preloader shows, which
-            // is when the list is being refilled.
-            _oldbrowsers.Add(sender as ChromiumWebBrowser);
+            // is when the list is being refilled; the list is only touched on the UI thread.
+            this.Dispatcher.Invoke(() => _oldbrowsers.Add(sender as ChromiumWebBrowser));
         }
 
         

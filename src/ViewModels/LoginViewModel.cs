@@ -28,6 +28,7 @@ namespace TalraTec.ViewModels
         public ICommand GetAnotherCodeCommand { get; set; }
 
         private static string CheckYourEmailMessage = "Please check your inbox for a new invite email with a new Login code (it will be available for 24 hours only)";
+        private static string ConnectionProblemMessage = "Problem with server connection!";
         private static string RequestSentMessage = "Your request to receive a new login code has been successfully sent to your administrator.";
 
         private string ForgotPassLink = System.Configuration.ConfigurationManager.AppSettings["ServerLink"] + "/editor#mec-outlook";
@@ -130,7 +131,7 @@ namespace TalraTec.ViewModels
 
         /// <summary>
         /// Only works when the window passed in is a LoginView, because the password is read from
-        /// its PassBox; any other window throws and is swallowed below.
+        /// its PassBox; any other window throws and ends in the error below.
         /// </summary>
         public async Task LoginAsync(Window win)
         {
@@ -145,7 +146,7 @@ namespace TalraTec.ViewModels
                 if (userInfo != null)
                 {
                     // Result comes as text, so bool.Parse throws for anything other than "true" or
-                    // "false", and that ends the login without a message.
+                    // "false", and the catch below shows an error.
                     if (bool.Parse(userInfo.Result))
                     {
                         SettingsManager.UserId = userInfo.UserDetail.Uid;
@@ -159,6 +160,7 @@ namespace TalraTec.ViewModels
             }
             catch (Exception)
             {
+                ErrorMessage = ConnectionProblemMessage;
             }
 
             IsLoginVisible = true;
@@ -175,84 +177,92 @@ namespace TalraTec.ViewModels
             IsLoginVisible = false;
 
             
-            // The prefix is taken out of Token itself, so after a failed attempt the field shows
-            // the code without it, and a second try no longer matches this branch. For example
+            // The prefix is taken out of a copy, so after a failed attempt the field still shows
+            // the code as typed and a second try takes the same branch. For example
             // "solo_abc123" is sent as "abc123".
-            if (Token.Contains(SOLO_KEY))
+            try
             {
-                Token = Token.Remove(Token.IndexOf(SOLO_KEY), SOLO_KEY.Length);
-
-                UserInfo userInfo = await TalraTecApi.WebApi.UserTokenAuthorize(Token);
-
-                if (userInfo != null)
+                if (Token.Contains(SOLO_KEY))
                 {
-                    if (bool.Parse(userInfo.Result))
+                    string token = Token.Remove(Token.IndexOf(SOLO_KEY), SOLO_KEY.Length);
+
+                    UserInfo userInfo = await TalraTecApi.WebApi.UserTokenAuthorize(token);
+
+                    if (userInfo != null)
                     {
-                        SettingsManager.UserId = userInfo.UserDetail.Uid;
-                        SettingsManager.AppType = "solo";
-                        win.DialogResult = true;
-                    }
-                    else
-                    {
-                        ErrorMessage = userInfo.ErrorMessage;
-                        IsErrorVisible = true;
+                        if (bool.Parse(userInfo.Result))
+                        {
+                            SettingsManager.UserId = userInfo.UserDetail.Uid;
+                            SettingsManager.AppType = "solo";
+                            win.DialogResult = true;
+                        }
+                        else
+                        {
+                            ErrorMessage = userInfo.ErrorMessage;
+                            IsErrorVisible = true;
+                        }
                     }
                 }
-            }
-            //handle team tokens
-            else if (Token.Contains(TEAMS_KEY))
-            {
-                Token = Token.Remove(Token.IndexOf(TEAMS_KEY), TEAMS_KEY.Length);
-
-                TeamsUserInfo teamsUserInfo = await TalraTecApi.WebApi.TeamsUserAuthorize(Token);
-
-                if (teamsUserInfo != null)
+                //handle team tokens
+                else if (Token.Contains(TEAMS_KEY))
                 {
-                    if (bool.Parse(teamsUserInfo.Result))
+                    string token = Token.Remove(Token.IndexOf(TEAMS_KEY), TEAMS_KEY.Length);
+
+                    TeamsUserInfo teamsUserInfo = await TalraTecApi.WebApi.TeamsUserAuthorize(token);
+
+                    if (teamsUserInfo != null)
                     {
-                        SettingsManager.UserEmail = teamsUserInfo.Email;
-                        SettingsManager.SignatureToken = teamsUserInfo.Signature_Token;
-                        SettingsManager.AppType = "teams";
-                        win.DialogResult = true;
-                    }
-                    else
-                    {
-                        // Teams replies carry no separate error text here, so the Result string
-                        // itself is shown.
-                        ErrorMessage = teamsUserInfo.Result;
-                        IsErrorVisible = true;
+                        if (bool.Parse(teamsUserInfo.Result))
+                        {
+                            SettingsManager.UserEmail = teamsUserInfo.Email;
+                            SettingsManager.SignatureToken = teamsUserInfo.Signature_Token;
+                            SettingsManager.AppType = "teams";
+                            win.DialogResult = true;
+                        }
+                        else
+                        {
+                            // Teams replies carry no separate error text here, so the Result string
+                            // itself is shown.
+                            ErrorMessage = teamsUserInfo.Result;
+                            IsErrorVisible = true;
+                        }
                     }
                 }
-            }
-            //handle one
-            else if (Token.Contains(ONE_TEAMS_KEY))
-            {
-                TeamsUserInfo teamsUserInfo = await TalraTecApi.WebApi.TeamsOneUserAuthorize(Token);
-
-                if (teamsUserInfo != null)
+                //handle one
+                else if (Token.Contains(ONE_TEAMS_KEY))
                 {
-                    if (bool.Parse(teamsUserInfo.Result))
+                    TeamsUserInfo teamsUserInfo = await TalraTecApi.WebApi.TeamsOneUserAuthorize(Token);
+
+                    if (teamsUserInfo != null)
                     {
-                        SettingsManager.UserEmail = teamsUserInfo.Email;
-                        SettingsManager.SignatureToken = teamsUserInfo.Signature_Token;
-                        SettingsManager.AppType = "one";
-                        win.DialogResult = true;
-                    }
-                    else
-                    {
-                        ErrorMessage = teamsUserInfo.Result;
-                        IsErrorVisible = true;
+                        if (bool.Parse(teamsUserInfo.Result))
+                        {
+                            SettingsManager.UserEmail = teamsUserInfo.Email;
+                            SettingsManager.SignatureToken = teamsUserInfo.Signature_Token;
+                            SettingsManager.AppType = "one";
+                            win.DialogResult = true;
+                        }
+                        else
+                        {
+                            ErrorMessage = teamsUserInfo.Result;
+                            IsErrorVisible = true;
+                        }
                     }
                 }
+                else
+                {
+                    ErrorMessage = "Wrong code";
+                    IsErrorVisible = true;
+                }
             }
-            else
+            catch (Exception)
             {
-                ErrorMessage = "Wrong code";
+                // A failed call or a Result that is neither "true" nor "false".
+                ErrorMessage = ConnectionProblemMessage;
                 IsErrorVisible = true;
             }
 
-            // Reached on every path that does not throw, including a null reply, which leaves no
-            // error shown.
+            // Reached on every path, including a null reply, which leaves no error shown.
             IsLoginVisible = true;
         }
 

@@ -58,8 +58,9 @@ namespace TalraTec.Views
         }
 
         /// <summary>
-        /// Async void is needed for an event handler, so any exception from the login is caught and
-        /// written to the console here instead of escaping onto the dispatcher.
+        /// Async void is needed for an event handler. The login shows its own errors in the window;
+        /// anything else is caught and written to the console here instead of escaping onto the
+        /// dispatcher.
         /// </summary>
         private async void LoginWindow_KeyDown(object sender, KeyEventArgs e)
         {
