@@ -61,7 +61,7 @@ namespace TalraTec.Tests
                 Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("http://localhost:37821/")).StatusCode);
             }
 
-            // The port is taken by the first service, so this one has no listener thread.
+            // The port is already taken by an earlier service, so this one has no listener thread.
             var second = new SignaturesUpdateService();
             second.RunService();
             second.StopService();
