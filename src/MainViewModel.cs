@@ -278,7 +278,7 @@ namespace TalraTec
 
             // On first run, startup is turned on and the server URL is seeded from app config
             // before settings are loaded.
-            bool isFirstRun = SettingsManager.IsFirtstRun();
+            bool isFirstRun = SettingsManager.IsFirstRun();
             if (isFirstRun)
             {
                 SettingsManager.DisableFirstRunKey();

@@ -52,7 +52,7 @@ namespace TalraTec.Tests
 
             Assert.Equal("1001", SettingsManager.UserId);
             Assert.Equal("solo", SettingsManager.AppType);
-            Assert.True(SettingsManager.IsFirtstRun());
+            Assert.True(SettingsManager.IsFirstRun());
             using (RegistryKey run = Registry.CurrentUser.OpenSubKey(TestRegistry.RunKey))
             {
                 Assert.Equal(Path.Combine(_exeFolder, "TalraTec.exe") + " -m", run.GetValue("TalraTec"));
@@ -67,7 +67,7 @@ namespace TalraTec.Tests
             Assert.Equal("teams", SettingsManager.AppType);
             Assert.Equal("tom.reed@teams.example.com", SettingsManager.UserEmail);
             Assert.Equal("tok-tom-7f3a", SettingsManager.SignatureToken);
-            Assert.True(SettingsManager.IsFirtstRun());
+            Assert.True(SettingsManager.IsFirstRun());
         }
 
         [Fact]
@@ -85,7 +85,7 @@ namespace TalraTec.Tests
             Installer().Install(new Hashtable());
 
             Assert.Equal("1002", SettingsManager.UserId);
-            Assert.False(SettingsManager.IsFirtstRun());
+            Assert.False(SettingsManager.IsFirstRun());
 
             // A file in the legacy Documents place is moved to the current one.
             SettingsManager.InitSettingsFile("1001");

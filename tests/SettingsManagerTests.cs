@@ -11,9 +11,9 @@ namespace TalraTec.Tests
         {
             SettingsManager.InitSettingsFile();
 
-            Assert.True(SettingsManager.IsFirtstRun());
+            Assert.True(SettingsManager.IsFirstRun());
             SettingsManager.DisableFirstRunKey();
-            Assert.False(SettingsManager.IsFirtstRun());
+            Assert.False(SettingsManager.IsFirstRun());
         }
 
         [Fact]

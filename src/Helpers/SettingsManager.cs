@@ -23,7 +23,7 @@ namespace TalraTec.Helpers
             InitSettingsParameters();
         }
 
-        public static void InitSettingsFile(string uid = "", string type = "", string signaturetoken = "", string email = "", string firstRun = "true", string signatureName = "Teams Signature")
+        public static void InitSettingsFile(string uid = "", string type = "", string signatureToken = "", string email = "", string firstRun = "true", string signatureName = "Teams Signature")
         {
             Directory.CreateDirectory(FolderPath);
             using (XmlWriter writer = XmlWriter.Create(SettingsFilePath))
@@ -38,13 +38,13 @@ namespace TalraTec.Helpers
 
             XmlElement root = document.DocumentElement;
 
-            XmlElement firstRunNode = document.CreateElement(Nodes.App);
+            XmlElement appNode = document.CreateElement(Nodes.App);
 
             XmlAttribute firstRunAttribute = document.CreateAttribute(Attributes.FirstRun);
             XmlText firstRunText = document.CreateTextNode(firstRun);
 
 
-            XmlAttribute appType = document.CreateAttribute(Attributes.Type);
+            XmlAttribute typeAttribute = document.CreateAttribute(Attributes.Type);
             if (!string.IsNullOrEmpty(uid))
                 type = "solo";
             XmlText appTypeText = document.CreateTextNode(type);
@@ -57,11 +57,11 @@ namespace TalraTec.Helpers
             XmlAttribute emailAttribute = document.CreateAttribute(Attributes.Email);
             XmlText emailText = document.CreateTextNode(email);
 
-            XmlAttribute signatureName1 = document.CreateAttribute(Attributes.SignatureName);
+            XmlAttribute signatureNameAttribute = document.CreateAttribute(Attributes.SignatureName);
             XmlText signatureNameText = document.CreateTextNode(signatureName);
 
-            XmlAttribute signatureToken = document.CreateAttribute(Attributes.SignatureToken);
-            XmlText signatureTokenText = document.CreateTextNode(signaturetoken);
+            XmlAttribute signatureTokenAttribute = document.CreateAttribute(Attributes.SignatureToken);
+            XmlText signatureTokenText = document.CreateTextNode(signatureToken);
 
             XmlElement serverNode = document.CreateElement(Nodes.Server);
 
@@ -71,12 +71,12 @@ namespace TalraTec.Helpers
             // attach App NODE
 
             firstRunAttribute.AppendChild(firstRunText);
-            firstRunNode.Attributes.Append(firstRunAttribute);
+            appNode.Attributes.Append(firstRunAttribute);
 
-            appType.AppendChild(appTypeText);
-            firstRunNode.Attributes.Append(appType);
+            typeAttribute.AppendChild(appTypeText);
+            appNode.Attributes.Append(typeAttribute);
 
-            root.AppendChild(firstRunNode);
+            root.AppendChild(appNode);
 
             // attach User NODE
 
@@ -86,11 +86,11 @@ namespace TalraTec.Helpers
             emailAttribute.AppendChild(emailText);
             userNode.Attributes.Append(emailAttribute);
 
-            signatureName1.AppendChild(signatureNameText);
-            userNode.Attributes.Append(signatureName1);
+            signatureNameAttribute.AppendChild(signatureNameText);
+            userNode.Attributes.Append(signatureNameAttribute);
 
-            signatureToken.AppendChild(signatureTokenText);
-            userNode.Attributes.Append(signatureToken);
+            signatureTokenAttribute.AppendChild(signatureTokenText);
+            userNode.Attributes.Append(signatureTokenAttribute);
 
             root.AppendChild(userNode);
 
@@ -115,42 +115,42 @@ namespace TalraTec.Helpers
             {
                 if (childNode.Name.Equals(Nodes.App))
                 {
-                    var theFirstRun = childNode.Attributes.GetNamedItem(Attributes.FirstRun);
-                    SettingsParameters.Add(Attributes.FirstRun, theFirstRun.Value);
+                    var attribute = childNode.Attributes.GetNamedItem(Attributes.FirstRun);
+                    SettingsParameters.Add(Attributes.FirstRun, attribute.Value);
 
-                    theFirstRun = childNode.Attributes.GetNamedItem(Attributes.Type);
-                    SettingsParameters.Add(Attributes.Type, theFirstRun.Value);
+                    attribute = childNode.Attributes.GetNamedItem(Attributes.Type);
+                    SettingsParameters.Add(Attributes.Type, attribute.Value);
                 }
 
                 if (childNode.Name.Equals(Nodes.User))
                 {
-                    var theUserId = childNode.Attributes.GetNamedItem(Attributes.Uid);
-                    SettingsParameters.Add(Attributes.Uid, theUserId.Value);
+                    var attribute = childNode.Attributes.GetNamedItem(Attributes.Uid);
+                    SettingsParameters.Add(Attributes.Uid, attribute.Value);
 
-                    theUserId = childNode.Attributes.GetNamedItem(Attributes.Email);
-                    SettingsParameters.Add(Attributes.Email, theUserId.Value);
+                    attribute = childNode.Attributes.GetNamedItem(Attributes.Email);
+                    SettingsParameters.Add(Attributes.Email, attribute.Value);
 
-                    theUserId = childNode.Attributes.GetNamedItem(Attributes.SignatureName);
-                    if (theUserId != null)
-                        SettingsParameters.Add(Attributes.SignatureName, theUserId.Value);
+                    attribute = childNode.Attributes.GetNamedItem(Attributes.SignatureName);
+                    if (attribute != null)
+                        SettingsParameters.Add(Attributes.SignatureName, attribute.Value);
                     else
                     {
-                        XmlAttribute signatureName1 = document.CreateAttribute(Attributes.SignatureName);
+                        XmlAttribute signatureNameAttribute = document.CreateAttribute(Attributes.SignatureName);
                         XmlText signatureNameText = document.CreateTextNode("Teams Signature");
 
-                        signatureName1.AppendChild(signatureNameText);
-                        childNode.Attributes.Append(signatureName1);
+                        signatureNameAttribute.AppendChild(signatureNameText);
+                        childNode.Attributes.Append(signatureNameAttribute);
                         document.Save(SettingsFilePath);
                         SettingsParameters.Add(Attributes.SignatureName, "Teams Signature");
                     }
 
-                    theUserId = childNode.Attributes.GetNamedItem(Attributes.SignatureToken);
-                    SettingsParameters.Add(Attributes.SignatureToken, theUserId.Value);
+                    attribute = childNode.Attributes.GetNamedItem(Attributes.SignatureToken);
+                    SettingsParameters.Add(Attributes.SignatureToken, attribute.Value);
                 }
             }
         }
 
-        public static bool IsFirtstRun()
+        public static bool IsFirstRun()
         {
             XmlDocument document = new XmlDocument();
             document.Load(SettingsFilePath);
@@ -248,8 +248,8 @@ namespace TalraTec.Helpers
             {
                 if (childNode.Name.Equals(SettingsManager.Nodes.Server))
                 {
-                    var id = childNode.Attributes.GetNamedItem(SettingsManager.Attributes.URL);
-                    url = id.Value;
+                    var urlAttribute = childNode.Attributes.GetNamedItem(SettingsManager.Attributes.URL);
+                    url = urlAttribute.Value;
 
                     break;
                 }
@@ -268,8 +268,8 @@ namespace TalraTec.Helpers
             {
                 if (childNode.Name.Equals(SettingsManager.Nodes.Server))
                 {
-                    var id = childNode.Attributes.GetNamedItem(SettingsManager.Attributes.URL);
-                    id.Value = newurl;
+                    var urlAttribute = childNode.Attributes.GetNamedItem(SettingsManager.Attributes.URL);
+                    urlAttribute.Value = newurl;
                 }
             }
             document.Save(SettingsFilePath);
@@ -293,8 +293,8 @@ namespace TalraTec.Helpers
             {
                 if (childNode.Name.Equals(Nodes.App))
                 {
-                    var id = childNode.Attributes.GetNamedItem(Attributes.Type);
-                    type = id.Value;
+                    var typeAttribute = childNode.Attributes.GetNamedItem(Attributes.Type);
+                    type = typeAttribute.Value;
 
                     break;
                 }
@@ -313,8 +313,8 @@ namespace TalraTec.Helpers
             {
                 if (childNode.Name.Equals(Nodes.App))
                 {
-                    var id = childNode.Attributes.GetNamedItem(Attributes.Type);
-                    id.Value = newType;
+                    var typeAttribute = childNode.Attributes.GetNamedItem(Attributes.Type);
+                    typeAttribute.Value = newType;
                 }
             }
             document.Save(SettingsFilePath);
@@ -322,11 +322,11 @@ namespace TalraTec.Helpers
 
         public static string UserEmail
         {
-            get { return GetUserEmai(); }
-            set { ChangeUserEmai(value); }
+            get { return GetUserEmail(); }
+            set { ChangeUserEmail(value); }
         }
 
-        private static string GetUserEmai()
+        private static string GetUserEmail()
         {
             var userEmail = string.Empty;
             XmlDocument document = new XmlDocument();
@@ -347,7 +347,7 @@ namespace TalraTec.Helpers
             return userEmail;
         }
 
-        private static void ChangeUserEmai(string newEmai)
+        private static void ChangeUserEmail(string newEmail)
         {
             XmlDocument document = new XmlDocument();
 
@@ -359,7 +359,7 @@ namespace TalraTec.Helpers
                 if (childNode.Name.Equals(Nodes.User))
                 {
                     var email = childNode.Attributes.GetNamedItem(Attributes.Email);
-                    email.Value = newEmai;
+                    email.Value = newEmail;
                 }
             }
             document.Save(SettingsFilePath);
@@ -373,7 +373,7 @@ namespace TalraTec.Helpers
 
         private static string GetSignatureName()
         {
-            var email = string.Empty;
+            var name = string.Empty;
             XmlDocument document = new XmlDocument();
 
             document.Load(SettingsFilePath);
@@ -384,12 +384,12 @@ namespace TalraTec.Helpers
                 if (childNode.Name.Equals(Nodes.User))
                 {
                     var signatureName = childNode.Attributes.GetNamedItem(Attributes.SignatureName);
-                    email = signatureName.Value;
+                    name = signatureName.Value;
 
                     break;
                 }
             }
-            return email;
+            return name;
         }
 
         private static void ChangeSignatureName(string newName)
