@@ -227,11 +227,11 @@ namespace TalraTec
                 // the field directly to read the state without writing it.
                 if (this.IsWinSturtup == false)
                 {
-                    RegistryManager.SetSturtupValue(false);
+                    RegistryManager.SetStartupValue(false);
                 }
                 else
                 {
-                    RegistryManager.SetSturtupValue(true);
+                    RegistryManager.SetStartupValue(true);
                 }
 
             }

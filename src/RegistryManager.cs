@@ -21,7 +21,7 @@ namespace TalraTec
             get { return @"SOFTWARE\TalraTec"; }
         }
 
-        private static string WindpwsSturtupKey
+        private static string WindowsStartupKey
         {
             get { return @"Software\Microsoft\Windows\CurrentVersion\Run"; }
         }
@@ -151,15 +151,15 @@ namespace TalraTec
                             // Dropping every zero byte turns, for example, "a\0b\0" into "ab"
                             // before ASCII decoding.
                             byte[] rawValues = (byte[])Registry.CurrentUser.OpenSubKey(userProfileKey + "\\" + userKey, true).GetValue(AccountNameKey, new byte[0]);
-                            List<byte> rawvalues = new List<byte>();
+                            List<byte> accountNameBytes = new List<byte>();
                             for (int j = 0; j < rawValues.Length; j++)
                             {
                                 if (rawValues[j] != 0)
                                 {
-                                    rawvalues.Add(rawValues[j]);
+                                    accountNameBytes.Add(rawValues[j]);
                                 }
                             }
-                            string email = Encoding.ASCII.GetString(rawvalues.ToArray());
+                            string email = Encoding.ASCII.GetString(accountNameBytes.ToArray());
 
                             if (IsEMail(email))
                             {
@@ -176,15 +176,15 @@ namespace TalraTec
                         {
                             string userKey = userKeys[i];
                             byte[] rawValues = (byte[])Registry.CurrentUser.OpenSubKey(userProfileKey + "\\" + userKey, true).GetValue(AccountNameKey, new byte[0]);
-                            List<byte> rawvalues = new List<byte>();
+                            List<byte> accountNameBytes = new List<byte>();
                             for (int j = 0; j < rawValues.Length; j++)
                             {
                                 if (rawValues[j] != 0)
                                 {
-                                    rawvalues.Add(rawValues[j]);
+                                    accountNameBytes.Add(rawValues[j]);
                                 }
                             }
-                            string email = Encoding.ASCII.GetString(rawvalues.ToArray());
+                            string email = Encoding.ASCII.GetString(accountNameBytes.ToArray());
 
                             if (IsEMail(email))
                             {
@@ -221,9 +221,6 @@ namespace TalraTec
         {
             List<string> userList = new List<string>();
 
-            Dictionary<string, string> userKeyValues = new Dictionary<string, string>();
-
-
             string userProfileKey = OfficeServerUsersProfilesKey;
 
             RegistryKey users = Registry.CurrentUser.OpenSubKey(userProfileKey, true);
@@ -250,15 +247,14 @@ namespace TalraTec
         {
             RegistryKey outlookSetup = Registry.CurrentUser.OpenSubKey(Outlook16SetupKey, true);
             // Only written when the 16.0 setup key already exists; otherwise nothing happens.
-            outlookSetup?.SetValue(DisableRoamingSignaturesKey, (int)1, RegistryValueKind.DWord);
+            outlookSetup?.SetValue(DisableRoamingSignaturesKey, 1, RegistryValueKind.DWord);
         }
 
         public static async Task<string[]> GetUserEmails()
         {
-            string userPropertiesKey = UserPropertiesKey;
             // Subkey names under UserExtendedProperties are returned as the addresses; without the
             // key there are none.
-            return Registry.CurrentUser.OpenSubKey(userPropertiesKey)?.GetSubKeyNames() ?? new string[0];
+            return Registry.CurrentUser.OpenSubKey(UserPropertiesKey)?.GetSubKeyNames() ?? new string[0];
         }
 
         /// <summary>
@@ -285,10 +281,10 @@ namespace TalraTec
             user.Close();
         }
 
-        public static void SetSturtupValue(bool isWinSturtup)
+        public static void SetStartupValue(bool isWinStartup)
         {
-            RegistryKey rk = Registry.CurrentUser.OpenSubKey(WindpwsSturtupKey, true);
-            if (isWinSturtup)
+            RegistryKey rk = Registry.CurrentUser.OpenSubKey(WindowsStartupKey, true);
+            if (isWinStartup)
             {
                 // The "-m" switch is part of the stored command line, so a start at login differs
                 // from a manual launch.
@@ -304,7 +300,7 @@ namespace TalraTec
 
         public static bool IsStartup()
         {
-            using (RegistryKey rk = Registry.CurrentUser.OpenSubKey(WindpwsSturtupKey, true))
+            using (RegistryKey rk = Registry.CurrentUser.OpenSubKey(WindowsStartupKey, true))
             {
                 return rk.GetValueNames().Contains(AppName);
             }
@@ -317,7 +313,7 @@ namespace TalraTec
         {
             try
             {
-                var addr = new System.Net.Mail.MailAddress(email);
+                new System.Net.Mail.MailAddress(email);
                 return true;
             }
             catch (FormatException)

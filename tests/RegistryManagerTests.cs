@@ -37,10 +37,10 @@ namespace TalraTec.Tests
         [Fact]
         public void StartWithWindowsOnAndOff()
         {
-            RegistryManager.SetSturtupValue(true);
+            RegistryManager.SetStartupValue(true);
             Assert.True(RegistryManager.IsStartup());
 
-            RegistryManager.SetSturtupValue(false);
+            RegistryManager.SetStartupValue(false);
             Assert.False(RegistryManager.IsStartup());
         }
     }
