@@ -30,7 +30,7 @@ namespace TalraTec
         /// Team signature file name is the configured signature name with spaces replaced by
         /// underscores, e.g. "Teams Signature" becomes "Teams_Signature.htm".
         /// </summary>
-        private string TemsSigPath { get { return SignatureFolderPath + @"\" + SettingsManager.SettingsParameters[SettingsManager.Attributes.SignatureName].Replace(" ", "_") + ".htm"; } }
+        private string TeamsSignaturePath { get { return SignatureFolderPath + @"\" + SettingsManager.SettingsParameters[SettingsManager.Attributes.SignatureName].Replace(" ", "_") + ".htm"; } }
 
         public InstallerCustomAction()
         {
@@ -94,11 +94,8 @@ namespace TalraTec
             {
                 if (!string.IsNullOrEmpty(parameters.Token))
                 {
-                    var propsSplited = parameters.Token;
-
-                    TeamsUserInfo userInfo = new TeamsUserInfo();
                     // Blocks the installer thread on the async call.
-                    userInfo = LogInEmployee(propsSplited).Result;
+                    TeamsUserInfo userInfo = LogInEmployee(parameters.Token).Result;
                     SettingsManager.InitSettingsFile("", "teams", userInfo.Signature_Token, userInfo.Email, "true", "Teams Signature");
                 }
 
@@ -162,13 +159,13 @@ namespace TalraTec
             {
                 var appConfig = Context.Parameters["assemblypath"].ToString().Replace("TalraTec.exe", "AppSettings.config");
                 var appConfigBody = File.ReadAllText(appConfig);
-                File.WriteAllText(appConfig, appConfigBody.Replace("9081", "" + parameters.Port));
+                File.WriteAllText(appConfig, appConfigBody.Replace("9081", parameters.Port));
             }
 
             try
             {
                 Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run", true);
-                // Registers start at login with "-m", the same entry SetSturtupValue manages.
+                // Registers start at login with "-m", the same entry SetStartupValue manages.
                 rk.SetValue("TalraTec", Context.Parameters["assemblypath"].ToString() + " -m");
                 rk.Close();
             }
@@ -218,9 +215,9 @@ namespace TalraTec
                     }
                     else
                     {
-                        if (File.Exists(TemsSigPath))
+                        if (File.Exists(TeamsSignaturePath))
                         {
-                            File.Delete(TemsSigPath);
+                            File.Delete(TeamsSignaturePath);
                         }
                     }
                     // The settings file is deleted last, after the signature lookups that read it.
