@@ -338,13 +338,12 @@ namespace TalraTec
 
             if (type.Equals("teams") || type.Equals("one"))
             {
-                // Update period in milliseconds: "teams" and "one" poll every 300000 ms (5
-                // minutes), "solo" every 7200000 ms (2 hours).
-                SignaturesUpdateService.UPDATE_PERIOD = 300000;
+                // "teams" and "one" poll every 5 minutes, "solo" every 2 hours.
+                SignaturesUpdateService.UPDATE_PERIOD = SignaturesUpdateService.UPDATE_PERIOD_FOR_TEAMS;
             }
             else
             {
-                SignaturesUpdateService.UPDATE_PERIOD = 7200000;
+                SignaturesUpdateService.UPDATE_PERIOD = SignaturesUpdateService.UPDATE_PERIOD_FOR_SOLO;
             }
 
             // Only "solo" users get sign-out; the other types get relogin.
@@ -387,8 +386,8 @@ namespace TalraTec
             _updateService = new SignaturesUpdateService();
             // Both service events are raised off the UI thread; the handlers dispatch onto the UI
             // thread before touching Signatures.
-            _updateService.Updateed += UpdateSignatures;
-            _updateService.FilesUpdateed += UpdateUI;
+            _updateService.Updated += UpdateSignatures;
+            _updateService.FilesUpdated += UpdateUI;
             _updateService.RunService();
 
 

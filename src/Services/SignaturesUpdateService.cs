@@ -17,7 +17,7 @@ namespace TalraTec.Services
     {
         #region Public Fields
 
-        public static int UPDATE_PERIOD = 2 * 60 * 60 * 1000; // 2 hours
+        public static int UPDATE_PERIOD = UPDATE_PERIOD_FOR_SOLO;
         public const int UPDATE_PERIOD_FOR_TEAMS = 5 * 60 * 1000;
         public const int UPDATE_PERIOD_FOR_SOLO = 2 * 60 * 60 * 1000; // 2 hours
 
@@ -27,7 +27,7 @@ namespace TalraTec.Services
 
         private const string SIGNATURE_FOLDER_PATH = @"%appdata%\Microsoft\Signatures";
         private UserInfo _user;
-        private bool _IsActive;
+        private bool _isActive;
         private Task _updateTask;
         private CancellationTokenSource _updateCancellationToken;
         private static int PORT = 37821;
@@ -43,14 +43,14 @@ namespace TalraTec.Services
         public SignaturesUpdateService()
         {
             _user = new UserInfo();
-            _IsActive = true;
+            _isActive = true;
 
             if (_responseThread != null && _responseThread.IsAlive)
             {
                 _responseThread.Abort();
             }
             _httpListener = new HttpListener();
-            LoginAsync();
+            StartListener();
         }
 
         #endregion
@@ -58,7 +58,7 @@ namespace TalraTec.Services
 
         #region Async Methods
 
-        private async void LoginAsync()
+        private async void StartListener()
         {
             try
             {
@@ -80,8 +80,8 @@ namespace TalraTec.Services
             Users = await RegistryManager.GetOfficeUsers();
         }
 
-        public event Action Updateed;
-        public event Action FilesUpdateed;
+        public event Action Updated;
+        public event Action FilesUpdated;
 
         private async Task ResponseThread()
         {
@@ -102,7 +102,7 @@ namespace TalraTec.Services
                 if (context.Request.Url.AbsolutePath.Equals("/update"))
                 {
                     await UpdateSignaturesAsync();
-                    Updateed?.Invoke();
+                    Updated?.Invoke();
                 }
                 context.Response.Close();
                 Thread.Sleep(5000);
@@ -111,16 +111,16 @@ namespace TalraTec.Services
 
         private static Dictionary<string, string> GetParams(string query)
         {
-            Dictionary<string, string> dictionary = new Dictionary<string, string>();
+            Dictionary<string, string> parameters = new Dictionary<string, string>();
             try
             {
-                string[] source = query?.Trim('?')?.Split('&');
-                if (source.Length != 0)
+                string[] pairs = query?.Trim('?')?.Split('&');
+                if (pairs.Length != 0)
                 {
-                    foreach (string text in source)
+                    foreach (string pair in pairs)
                     {
-                        string[] array = text.Split('=');
-                        dictionary.Add(array[0], ((array.Length > 1) ? array[1] : ""));
+                        string[] keyAndValue = pair.Split('=');
+                        parameters.Add(keyAndValue[0], keyAndValue.Length > 1 ? keyAndValue[1] : "");
                     }
                 }
             }
@@ -128,7 +128,7 @@ namespace TalraTec.Services
             {
                 return null;
             }
-            return dictionary;
+            return parameters;
         }
 
         #endregion
@@ -147,7 +147,7 @@ namespace TalraTec.Services
         public void RunService()
         {
             _updateCancellationToken = new CancellationTokenSource();
-            _updateTask = Task.Run(async () => { await StatrtAsync(); }, _updateCancellationToken.Token);
+            _updateTask = Task.Run(async () => { await StartAsync(); }, _updateCancellationToken.Token);
         }
 
         public void StopService()
@@ -158,9 +158,9 @@ namespace TalraTec.Services
             _httpListener.Stop();
         }
 
-        public async Task StatrtAsync()
+        public async Task StartAsync()
         {
-            while (_IsActive)
+            while (_isActive)
             {
                 await UpdateSignaturesAsync();
                 await Task.Delay(UPDATE_PERIOD, _updateCancellationToken.Token);
@@ -260,7 +260,7 @@ namespace TalraTec.Services
                     }
                 }
 
-                FilesUpdateed?.Invoke();
+                FilesUpdated?.Invoke();
             }
             catch (Exception ex)
             {
