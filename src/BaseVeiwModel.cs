@@ -13,9 +13,9 @@ namespace TalraTec
         /// Notifies on every call, even for an equal value; called from a setter, propertyName
         /// becomes that property's name.
         /// </summary>
-        public void Set<T>(ref T proprerty, T value, [CallerMemberName] string propertyName="")
+        public void Set<T>(ref T property, T value, [CallerMemberName] string propertyName="")
         {
-            proprerty = value;
+            property = value;
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
         public void OnPropertyChanged(string name)

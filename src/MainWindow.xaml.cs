@@ -28,7 +28,7 @@ namespace TalraTec
         /// The tray icon has to stay alive for the whole window lifetime; it is hidden before a
         /// real Close so no stale icon remains in the notification area.
         /// </summary>
-        public System.Windows.Forms.NotifyIcon ni = new System.Windows.Forms.NotifyIcon();
+        public System.Windows.Forms.NotifyIcon notifyIcon = new System.Windows.Forms.NotifyIcon();
         public List<Signature> Signatures { get; set; }
 
         string NeedHelpLink = "https://help.signatures.example/knowledge-base/office-store-version";
@@ -71,19 +71,19 @@ namespace TalraTec
         private void MainWin_Loaded(object sender, RoutedEventArgs e)
         {
 
-            ni.ContextMenuStrip = new System.Windows.Forms.ContextMenuStrip();
-            ni.ContextMenuStrip.Items.Add("Close TalraTec", null, (ev, arg) =>
+            notifyIcon.ContextMenuStrip = new System.Windows.Forms.ContextMenuStrip();
+            notifyIcon.ContextMenuStrip.Items.Add("Close TalraTec", null, (ev, arg) =>
             {
                 IsNeedToClose = true;
-                ni.Visible = false;
+                notifyIcon.Visible = false;
                 Close();
             });
 
             // The icon file is loaded from the executable's folder, so it has to ship next to the
             // exe or Loaded throws.
-            ni.Icon = new System.Drawing.Icon(System.Windows.Forms.Application.StartupPath + "/talratec_icon.ico");
-            ni.Visible = true;
-            ni.DoubleClick += delegate (object s, EventArgs a)
+            notifyIcon.Icon = new System.Drawing.Icon(System.Windows.Forms.Application.StartupPath + "/talratec_icon.ico");
+            notifyIcon.Visible = true;
+            notifyIcon.DoubleClick += delegate (object s, EventArgs a)
             {
                 this.Show();
                 this.WindowState = WindowState.Normal;
@@ -96,7 +96,7 @@ namespace TalraTec
                 dataContext.Close += () =>
                 {
                     IsNeedToClose = true;
-                    ni.Visible = false;
+                    notifyIcon.Visible = false;
                     Close();
                 };
             // When the app is started minimised, the window is hidden at once and the tray icon is
@@ -157,7 +157,7 @@ namespace TalraTec
             Process.Start(System.Windows.Forms.Application.ExecutablePath);
             // A new instance is started first and then the current process is killed, so closing
             // logic and the close guard are skipped; the tray icon is hidden first.
-            ni.Visible = false;
+            notifyIcon.Visible = false;
             Process.GetCurrentProcess().Kill();
 
         }
